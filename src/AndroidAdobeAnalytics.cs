@@ -10,6 +10,7 @@ using AndroidX.Core.Content;
 using Com.Adobe.Mobile;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(AdobeAnalytics.Android.AndroidAdobeAnalytics))]
 namespace AdobeAnalytics.Android
 {
     /// <summary>
