@@ -94,10 +94,10 @@ namespace AdobeAnalytics.Android
 
             // A previous request still waiting is cancelled first, so only one timeout and one
             // listener registration are live at a time.
-            if (mTimer != null)
+            var previous = System.Threading.Interlocked.Exchange(ref mTimer, null);
+            if (previous != null)
             {
-                mTimer.Dispose();
-                mTimer = null;
+                previous.Dispose();
 
                 mLocationManager.RemoveUpdates(this);
                 LogD("Canceled Previous TrackLocation()");
@@ -118,15 +118,17 @@ namespace AdobeAnalytics.Android
             }
 
             // Runs on a thread-pool thread after the timeout; it stops waiting for a fix and sends
-            // nothing.
+            // nothing. It acts only while its own timer is still the current one, so a timer that a
+            // fix or a newer call has already taken ends no other request.
+            System.Threading.Timer timer = null;
             var callback = new System.Threading.TimerCallback((object state) =>
             {
                 LogD("  TimerCallback");
-                if (mTimer != null)
+                if (System.Threading.Interlocked.CompareExchange(ref mTimer, null, timer) != timer)
                 {
-                    mTimer.Dispose();
-                    mTimer = null;
+                    return;
                 }
+                timer.Dispose();
                 mLocationManager.RemoveUpdates(this);
                 LogD("Failed TrackLocation(Timeout)");
             });
@@ -152,8 +154,8 @@ namespace AdobeAnalytics.Android
             // while the timeout runs elsewhere.
             mLocationManager.RequestSingleUpdate(provider, this, Looper.MainLooper);
             // Single-shot three-minute timeout (period -1). It is started after the request, and
-            // every path that ends the request disposes it and sets the field to null.
-            mTimer = new System.Threading.Timer(callback, null, (int)TimeSpan.FromMinutes(3).TotalMilliseconds, -1);
+            // every path that ends the request takes it from the field at once and disposes it.
+            mTimer = timer = new System.Threading.Timer(callback, null, (int)TimeSpan.FromMinutes(3).TotalMilliseconds, -1);
         }
         /// <summary>
         /// パーミッションチェック
@@ -291,11 +293,7 @@ namespace AdobeAnalytics.Android
         /// </summary>
         public void OnLocationChanged(global::Android.Locations.Location location)
         {
-            if (mTimer != null)
-            {
-                mTimer.Dispose();
-                mTimer = null;
-            }
+            System.Threading.Interlocked.Exchange(ref mTimer, null)?.Dispose();
 
             // Rounds to two decimals before sending, so only a coarse position leaves the device;
             // for example 35.6895 becomes 35.69. Parsing the "F2" text uses the current culture,
@@ -323,11 +321,7 @@ namespace AdobeAnalytics.Android
         /// </summary>
         public void OnProviderDisabled(string provider)
         {
-            if (mTimer != null)
-            {
-                mTimer.Dispose();
-                mTimer = null;
-            }
+            System.Threading.Interlocked.Exchange(ref mTimer, null)?.Dispose();
             mLocationManager.RemoveUpdates(this);
             LogD("Failed TrackLocation(OnProviderDisabled = " + provider + ")");
         }
