@@ -175,7 +175,7 @@ namespace AdobeAnalytics.Android
             var context = global::Xamarin.Forms.Forms.Context;
             bool checkLocation = false;
             // Android6(API23,Android.Manifest.VERSION_CODES.M)未満はチェック不要
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= (int)BuildVersionCodes.M)
+            if (global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 // 位置情報：　権限を持っているかどうかを確認する。
                 checkLocation = (context.CheckSelfPermission(global::Android.Manifest.Permission.AccessFineLocation) == global::Android.Content.PM.Permission.Granted);
@@ -209,7 +209,7 @@ namespace AdobeAnalytics.Android
             var checkReadExternalStorage = false;
             var checkLocation = false;
             // Android6(API23,Android.Manifest.VERSION_CODES.M)未満チェックは無効
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= (int)BuildVersionCodes.M)
+            if (global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 // パーミッションチェック
                 // 写真：　権限を持っているかどうかを確認する。
