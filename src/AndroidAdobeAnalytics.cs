@@ -153,9 +153,9 @@ namespace AdobeAnalytics.Android
             // Fixes are delivered on the main looper, so OnLocationChanged runs on the UI thread
             // while the timeout runs elsewhere.
             mLocationManager.RequestSingleUpdate(provider, this, Looper.MainLooper);
-            // Single-shot three-minute timeout (period -1). It is started after the request, and
+            // Single-shot three-minute timeout. It is started after the request, and
             // every path that ends the request takes it from the field at once and disposes it.
-            mTimer = timer = new System.Threading.Timer(callback, null, (int)TimeSpan.FromMinutes(3).TotalMilliseconds, -1);
+            mTimer = timer = new System.Threading.Timer(callback, null, TimeSpan.FromMinutes(3), System.Threading.Timeout.InfiniteTimeSpan);
         }
         /// <summary>
         /// パーミッションチェック
