@@ -186,8 +186,7 @@ namespace AdobeAnalytics.Android
             }
             // Below API 23 permissions are granted at install time, so the result there is always
             // "常に許可". Only the fine location permission is checked here, not coarse.
-            string permitLocation = (checkLocation) ? "常に許可" : "許可しない";
-            return permitLocation;
+            return (checkLocation) ? "常に許可" : "許可しない";
         }
         /// <summary>
         /// アプリ許可状態の記録
